@@ -13,7 +13,7 @@ namespace BepInEx.Configuration
     public class ConfigFile
     {
         private readonly List<ConfigEntryBase> m_entries = new List<ConfigEntryBase>();
-        private readonly object m_ioLock = new object();
+        internal readonly object m_ioLock = new object();
         private Dictionary<ConfigDefinition, string> m_values = new Dictionary<ConfigDefinition, string>();
 
         public ConfigFile(string configPath)
@@ -46,9 +46,9 @@ namespace BepInEx.Configuration
         /// </summary>
         public void Reload()
         {
-            var values = new Dictionary<ConfigDefinition, string>();
             lock (m_ioLock)
             {
+                m_values = new Dictionary<ConfigDefinition, string>();
                 var section = "";
                 foreach (var line in File.Exists(ConfigFilePath) ? File.ReadAllLines(ConfigFilePath) : new string[0])
                 {
@@ -60,14 +60,13 @@ namespace BepInEx.Configuration
                     else if (!text.StartsWith("#") && text.Contains('='))
                     {
                         var parts = text.Split('=', 2);
-                        values[new ConfigDefinition(section, parts[0].Trim())] = parts[1].Trim();
+                        m_values[new ConfigDefinition(section, parts[0].Trim())] = parts[1].Trim();
                     }
                 }
-            }
-            m_values = values;
-            foreach (var entry in m_entries.Where(e => values.ContainsKey(e.Definition)))
-            {
-                entry.SetSerializedValue(values[entry.Definition]);
+                foreach (var entry in m_entries.Where(e => m_values.ContainsKey(e.Definition)))
+                {
+                    entry.SetSerializedValue(m_values[entry.Definition]);
+                }
             }
         }
 
@@ -190,12 +189,17 @@ namespace BepInEx.Configuration
                 {
                     value = (T)Description.AcceptableValues.Clamp(value);
                 }
-                if (EqualityComparer<T>.Default.Equals(m_value, value))
+                // Held while the value is set and saved, so that a reload cannot read the file in
+                // between and set the value back.
+                lock (ConfigFile.m_ioLock)
                 {
-                    return;
+                    if (EqualityComparer<T>.Default.Equals(m_value, value))
+                    {
+                        return;
+                    }
+                    m_value = value;
+                    ConfigFile.Save();
                 }
-                m_value = value;
-                ConfigFile.Save();
                 SettingChanged?.Invoke(this, new SettingChangedEventArgs(this));
             }
         }
