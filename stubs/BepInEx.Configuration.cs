@@ -72,18 +72,18 @@ namespace BepInEx.Configuration
 
         public void Save()
         {
-            var text = new StringBuilder();
-            foreach (var section in m_entries.GroupBy(e => e.Definition.Section))
-            {
-                text.AppendLine($"[{section.Key}]").AppendLine();
-                foreach (var entry in section)
-                {
-                    text.AppendLine($"## {entry.Description.Description}");
-                    text.AppendLine($"{entry.Definition.Key} = {entry.GetSerializedValue()}").AppendLine();
-                }
-            }
             lock (m_ioLock)
             {
+                var text = new StringBuilder();
+                foreach (var section in m_entries.GroupBy(e => e.Definition.Section))
+                {
+                    text.AppendLine($"[{section.Key}]").AppendLine();
+                    foreach (var entry in section)
+                    {
+                        text.AppendLine($"## {entry.Description.Description}");
+                        text.AppendLine($"{entry.Definition.Key} = {entry.GetSerializedValue()}").AppendLine();
+                    }
+                }
                 Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
                 File.WriteAllText(ConfigFilePath, text.ToString());
             }
