@@ -179,8 +179,11 @@ namespace soldavex.ValheimMods
             static void Attack_ProjectileAttackTriggered_Prefix(Attack __instance)
             {
                 Log.Debug("Attack_ProjectileAttackTriggered_Patch_Prefix");
-                // Firing uses up the load.
-                backLeftWeaponLoaded = false;
+                // The local player firing uses up the load.
+                if (__instance.m_character == Player.m_localPlayer)
+                {
+                    backLeftWeaponLoaded = false;
+                }
             }
         }
 

@@ -70,6 +70,8 @@ namespace FastArbalest.Tests
             player.ShowHandItems();
             Assert.True(soldavex.ValheimMods.FastArbalest.backLeftWeaponLoaded);
             Assert.Equal(0.25f, crossbow.GetWeaponLoadingTime());
+            Fire(new Player(), crossbow);
+            Assert.True(soldavex.ValheimMods.FastArbalest.backLeftWeaponLoaded);
             player.EquipItem(crossbow);
             Assert.False(soldavex.ValheimMods.FastArbalest.backLeftWeaponLoaded);
 
