@@ -24,17 +24,12 @@ namespace FastArbalest.Tests
         protected PluginTest()
         {
             Paths.ConfigPath = configDir;
-            Load();
+            plugin = new GameObject("BepInEx_Manager").AddComponent<soldavex.ValheimMods.FastArbalest>();
             Player.m_localPlayer = player;
             player.EquipItem(crossbow);
         }
 
         protected string ConfigPath => Path.Combine(configDir, "soldavex.valheim_mod.fastarbalest.cfg");
-
-        protected void Load()
-        {
-            plugin = new GameObject("BepInEx_Manager").AddComponent<soldavex.ValheimMods.FastArbalest>();
-        }
 
         protected static ItemDrop.ItemData Weapon(Skills.SkillType skill, string name)
         {
